@@ -300,7 +300,7 @@ namespace Component.Http.Services.HttpManager
             
             if (await IsPreConditionFailed(HttpMethod.Post, argsAsJson))
             {
-                return new PatchModelResult(HttpOperationResultState.PreconditionFailed, argsAsJson);
+                return new PatchModelResult(HttpOperationResultState.PreconditionFailed, "PreconditionFailed");
             }
 
             var content = new StringContent(argsAsJson, Encoding.UTF8, args.ContentType);
@@ -390,6 +390,7 @@ namespace Component.Http.Services.HttpManager
             // An empty or unparsable body gives default(TModel), because the serializer logs and
             // swallows the failure.
             getModelResult.Model = await _serializationService.DeserializeJsonStringAsync<TModel>(responseData);
+            getModelResult.Headers = httpResponseMessage.Headers;
                                  
             return getModelResult;
         }

@@ -35,29 +35,19 @@ namespace Component.Http.Services.HttpManager
         }
 
         /// <summary>
-        /// Only the plain Json.NET path exists; passing true throws NotImplementedException.
+        /// Passing true writes enums by name through Json.NET's StringEnumConverter.
         /// </summary>
         public string SerializeJsonString(object modelObject, bool useCustomConverter = false)
         {
-            if (useCustomConverter)
-            {
-                throw new NotImplementedException();
-            }
-
-            return Serialize(modelObject);
+            return Serialize(modelObject, useCustomConverter);
         }
 
         /// <summary>
-        /// The throw for useCustomConverter happens synchronously, before any task is returned.
+        /// Runs on the thread pool, with the same converter choice as SerializeJsonString.
         /// </summary>
         public Task<string> SerializeJsonStringAsync(object modelObject, bool useCustomConverter = false)
         {
-            if (useCustomConverter)
-            {
-                throw new NotImplementedException();
-            }
-
-            return Task.Factory.StartNew(() => Serialize(modelObject));
+            return Task.Factory.StartNew(() => Serialize(modelObject, useCustomConverter));
         }
 
         /// <summary>
@@ -80,11 +70,13 @@ namespace Component.Http.Services.HttpManager
         /// <summary>
         /// Returns null on failure; callers treat a null or empty result as a failed precondition.
         /// </summary>
-        private string Serialize(object modelObject)
+        private string Serialize(object modelObject, bool useCustomConverter)
         {
             try
             {
-                return JsonConvert.SerializeObject(modelObject);
+                return useCustomConverter
+                    ? JsonConvert.SerializeObject(modelObject, new StringEnumConverter())
+                    : JsonConvert.SerializeObject(modelObject);
             }
             catch (Exception e)
             {

@@ -66,6 +66,7 @@ namespace Component.Http.Tests
             Assert.Equal(HttpOperationResultState.Success, result.ResultState);
             Assert.Equal("z", result.Model.Name);
             Assert.Equal(2, result.Model.Age);
+            Assert.Equal("loopback", result.Headers.GetValues("X-Server").Single());
         }
 
         [Fact]
@@ -146,7 +147,7 @@ namespace Component.Http.Tests
             Assert.Equal(HttpOperationResultState.PreconditionFailed,
                 (await _http.PutModelAsync(new PutModelArgsBuilder<Person>().WithUrl(_server.Url).WithModel(Zed()).Build())).ResultState);
             var patch = await _http.PatchModelAsync(new PatchModelArgsBuilder<Person>().WithUrl(_server.Url).WithModel(Zed()).Build());
-            Assert.Equal(HttpOperationResultState.PreconditionFailed, patch.ResultState);
+            Assert.Equal((HttpOperationResultState.PreconditionFailed, "PreconditionFailed"), (patch.ResultState, patch.Message));
             Assert.Empty(_server.Requests);
         }
 
@@ -194,6 +195,11 @@ namespace Component.Http.Tests
             Assert.Equal(2, (await serializer.DeserializeJsonStringAsync<Person>(PersonJson)).Age);
             Assert.Null(serializer.DeserializeJsonString<Person>("{not json"));
             Assert.Equal(0, await serializer.DeserializeJsonStringAsync<int>("\"x\""));
+
+            var withEnum = new {State = HttpOperationResultState.Created};
+            Assert.Equal("{\"State\":201}", serializer.SerializeJsonString(withEnum));
+            Assert.Equal("{\"State\":\"Created\"}", serializer.SerializeJsonString(withEnum, useCustomConverter: true));
+            Assert.Equal("{\"State\":\"Created\"}", await serializer.SerializeJsonStringAsync(withEnum, useCustomConverter: true));
         }
 
         [Fact]
