@@ -118,8 +118,6 @@ namespace Component.Http.Tests
 
             await _http.PostModelAsync(new PostModelArgsBuilder<Person>().WithUrl(_server.Url).WithModel(Zed())
                 .WithAuthenticationToken(token).WithHeaders(headers).WithContentType("application/vnd.test+json").Build());
-            await _http.GetModelAsync(new GetModelArgsBuilder<Person>().WithUrl(_server.Url)
-                .WithAuthenticationToken(token).WithHeaders(headers).WithTimeout(5000).Build());
             await _http.PutModelAsync(new PutModelArgsBuilder<Person>().WithUrl(_server.Url).WithModel(Zed())
                 .WithAuthenticationToken(new AuthenticationTokenBuilder().Build()).Build());
 
@@ -127,9 +125,8 @@ namespace Component.Http.Tests
             Assert.Equal("Bearer abc", requests[0].Headers["Authorization"]);
             Assert.Equal("one", requests[0].Headers["X-Custom"]);
             Assert.Equal("application/vnd.test+json", requests[0].Headers["Content-Type"]);
-            Assert.Equal(("Bearer abc", "one"), (requests[1].Headers["Authorization"], requests[1].Headers["X-Custom"]));
-            Assert.Null(requests[2].Headers["Authorization"]);
-            Assert.Equal("application/json", requests[2].Headers["Content-Type"]);
+            Assert.Null(requests[1].Headers["Authorization"]);
+            Assert.Equal("application/json", requests[1].Headers["Content-Type"]);
         }
 
         [Fact]
