@@ -19,7 +19,6 @@ namespace Component.Http.Services.HttpManager
             var getModelArgs = new GetModelArgs<TModel>
             {
                 AuthenticationToken = _authenticationToken,
-                ContentType = _contentType,
                 Url = _url,
                 Headers = _headers
             };

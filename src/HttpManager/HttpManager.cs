@@ -99,16 +99,16 @@ namespace Component.Http.Services.HttpManager
                 return new PostModelResult(HttpOperationResultState.PreconditionFailed);
             }
 
-            var content = new StringContent(argsAsJson, Encoding.UTF8, args.ContentType);
-
-            var httpClient = GetHttpClient();
-
-            var request = new HttpRequestMessage(HttpMethod.Post, args.Url) {Content = content};
-
-            AddHeadersToRequestMessage(request, args);
-
             try
             {
+                var content = new StringContent(argsAsJson, Encoding.UTF8, args.ContentType);
+
+                var httpClient = GetHttpClient();
+
+                var request = new HttpRequestMessage(HttpMethod.Post, args.Url) {Content = content};
+
+                AddHeadersToRequestMessage(request, args);
+
                 _log.LogInformation("Valid args for PostModelAsync");
                 var httpResponseMessage = await httpClient.SendAsync(request, GetCancellationToken(args.TimeoutInMs));
                 return await ReadPostOperationResponseContent(httpResponseMessage);
@@ -146,16 +146,16 @@ namespace Component.Http.Services.HttpManager
                 return new PutModelResult(HttpOperationResultState.PreconditionFailed);
             }
 
-            var content = new StringContent(argsAsJson, Encoding.UTF8, args.ContentType);
-
-            var httpClient = GetHttpClient();
-
-            var request = new HttpRequestMessage(HttpMethod.Put, args.Url) {Content = content};
-
-            AddHeadersToRequestMessage(request, args);
-
             try
             {
+                var content = new StringContent(argsAsJson, Encoding.UTF8, args.ContentType);
+
+                var httpClient = GetHttpClient();
+
+                var request = new HttpRequestMessage(HttpMethod.Put, args.Url) {Content = content};
+
+                AddHeadersToRequestMessage(request, args);
+
                 var httpResponseMessage = await httpClient.SendAsync(request, GetCancellationToken(args.TimeoutInMs));
                 return await ReadPutOperationResponseContent(httpResponseMessage);
             }
@@ -237,14 +237,14 @@ namespace Component.Http.Services.HttpManager
                 return new GetModelResult<TModel>(HttpOperationResultState.PreconditionFailed);
             }
 
-            var httpClient = GetHttpClient();
-
-            var request = new HttpRequestMessage(HttpMethod.Get, args.Url);
-
-            AddHeadersToRequestMessage(request, args);
-
             try
             {
+                var httpClient = GetHttpClient();
+
+                var request = new HttpRequestMessage(HttpMethod.Get, args.Url);
+
+                AddHeadersToRequestMessage(request, args);
+
                 _log.LogInformation("Valid args for GetModelAsync");
                 var httpResponseMessage = await httpClient.SendAsync(request, GetCancellationToken(args.TimeoutInMs));
                 return await ReadGetOperationResponseContent<TModel>(httpResponseMessage);
@@ -303,19 +303,19 @@ namespace Component.Http.Services.HttpManager
                 return new PatchModelResult(HttpOperationResultState.PreconditionFailed, "PreconditionFailed");
             }
 
-            var content = new StringContent(argsAsJson, Encoding.UTF8, args.ContentType);
-
-            var httpClient = GetHttpClient();
-
-            var request = new HttpRequestMessage(new HttpMethod("PATCH"), args.Url)
-            {
-                Content = content
-            };
-
-            AddHeadersToRequestMessage(request, args);
-
             try
             {
+                var content = new StringContent(argsAsJson, Encoding.UTF8, args.ContentType);
+
+                var httpClient = GetHttpClient();
+
+                var request = new HttpRequestMessage(new HttpMethod("PATCH"), args.Url)
+                {
+                    Content = content
+                };
+
+                AddHeadersToRequestMessage(request, args);
+
                 var result                       = await httpClient.SendAsync(request, GetCancellationToken(args.TimeoutInMs));
                 var httpOperationResultState      = GetHttpOperationResultStateFromResponse(result);
                 return new PatchModelResult(httpOperationResultState, result.ReasonPhrase);

@@ -170,6 +170,11 @@ namespace Component.Http.Tests
             _server.Status = 404;
             var missing = await _http.PostModelAsync(new PostModelArgsBuilder<Person>().WithUrl(_server.Url).WithModel(Zed()).Build());
             Assert.Equal(HttpOperationResultState.NotMapped, missing.ResultState);
+
+            var badType = await _http.PutModelAsync(new PutModelArgsBuilder<Person>().WithUrl(_server.Url).WithModel(Zed()).WithContentType("not a type").Build());
+            var badHeader = await _http.GetModelAsync(new GetModelArgsBuilder<Person>().WithUrl(_server.Url)
+                .WithHeaders(new Dictionary<string, string> {["Bad Name"] = "x"}).Build());
+            Assert.Equal((HttpOperationResultState.ServiceUnavailable, HttpOperationResultState.ServiceUnavailable), (badType.ResultState, badHeader.ResultState));
         }
 
         [Fact]
