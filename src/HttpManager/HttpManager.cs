@@ -218,10 +218,7 @@ namespace Component.Http.Services.HttpManager
             // example 404 maps to a member valued 404; all others become NotMapped.
             if (Enum.IsDefined(typeof(HttpOperationResultState), (int) statusCode))
             {
-                var result =
-                    Enum.ToObject(typeof(HttpOperationResultState), (int) statusCode);
-
-                return (HttpOperationResultState) result;
+                return (HttpOperationResultState) statusCode;
             }
 
             _log.LogError("The response status code received: {0} was not mapped", statusCode);
@@ -295,8 +292,7 @@ namespace Component.Http.Services.HttpManager
 
         private async Task<PatchModelResult> PatchModelInternalAsync<TModel>(PatchModelArgs<TModel> args)
         {
-            var modelObject = args.Model;
-            var argsAsJson = await _serializationService.SerializeJsonStringAsync(modelObject);
+            var argsAsJson = await _serializationService.SerializeJsonStringAsync(args.Model);
             
             if (await IsPreConditionFailed(HttpMethod.Post, argsAsJson))
             {
@@ -316,9 +312,8 @@ namespace Component.Http.Services.HttpManager
 
                 AddHeadersToRequestMessage(request, args);
 
-                var result                       = await httpClient.SendAsync(request, GetCancellationToken(args.TimeoutInMs));
-                var httpOperationResultState      = GetHttpOperationResultStateFromResponse(result);
-                return new PatchModelResult(httpOperationResultState, result.ReasonPhrase);
+                var httpResponseMessage = await httpClient.SendAsync(request, GetCancellationToken(args.TimeoutInMs));
+                return new PatchModelResult(GetHttpOperationResultStateFromResponse(httpResponseMessage), httpResponseMessage.ReasonPhrase);
             }
             catch (OperationCanceledException ex)
             {
