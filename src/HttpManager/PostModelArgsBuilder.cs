@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net.Http.Headers;
-using Newtonsoft.Json;
 
 namespace Component.Http.Services.HttpManager
 {
