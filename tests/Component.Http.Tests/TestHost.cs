@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Component.Contracts;
-using Component.Http;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Component.Http.Tests
